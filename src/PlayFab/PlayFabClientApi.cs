@@ -1,0 +1,6 @@
+using PlayFab.ClientModels;
+
+namespace PlayFab
+{
+    public delegate void ErrorCallback(PlayFabError error);
+}
