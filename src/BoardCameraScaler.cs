@@ -40,7 +40,7 @@ public class BoardCameraScaler : MonoBehaviour
 		UISetType CurrentUIType = (UISetType)e.Data["setid"];
 		UISetType PreviousUIType = Singleton<GameManager>.Instance.CurrentMenu;
 
-		if(CurrentUIType == UISetType.LeveledGame || CurrentUIType == UISetType.EndlessGame || CurrentUIType == UISetType.ChallengeGame || CurrentUIType == UISetType.Mainmenu)
+		if(CurrentUIType == UISetType.LeveledGame || CurrentUIType == UISetType.EndlessGame || CurrentUIType == UISetType.ChallengeGame || CurrentUIType == UISetType.MainMenu)
 			_camera.orthographicSize = _needCameraScale;
 		else
 			_camera.orthographicSize = _defaultCameraScale;

@@ -14,4 +14,6 @@ public static class GPGSIds
     public const string achievement_sylvilagus = "YOUR_ACHIEVEMENT_ID_SYLVILAGUS";
     public const string achievement_nesolagus = "YOUR_ACHIEVEMENT_ID_NESOLAGUS";
     public const string achievement_bunolagus = "YOUR_ACHIEVEMENT_ID_BUNOLAGUS";
+    public const string achievement_two_carrots = "YOUR_ACHIEVEMENT_ID_TWO_CARROTS";
+    public const string achievement_bunnyhole_and_carrot = "YOUR_ACHIEVEMENT_ID_BUNNYHOLE_AND_CARROT";
 }

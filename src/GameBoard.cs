@@ -10,20 +10,6 @@ using MELDENEX;
 using UIConsts = MELDENEX.UIConsts;
 using UserData = MELDENEX.UserData;
 
-public enum EGameState
-{
-    Play,
-    Pause,
-    Loose
-}
-
-public enum EGameType
-{
-    Endless,
-    Leveled,
-    None
-}
-
 public class GameBoard : MonoBehaviour
 {
     public static Vector2 DXDY = Vector2.zero;
@@ -1282,6 +1268,7 @@ public class GameBoard : MonoBehaviour
 
     public void OnLoose() {
         Singleton<GameManager>.Instance.Player.RemoveLives(1);
+        Singleton<GameManager>.Instance.Player.PlayerCoins += Singleton<GameManager>.Instance.rallazoScore.GetEndlessCoins((int)GetTotalPoints());
 
         Singleton<GameManager>.Instance.Analytics.AnalyticsEndlessLevelEnd();
 
@@ -2776,7 +2763,7 @@ public class GameBoard : MonoBehaviour
     private void GetAndSortPossibleAims(bool isStart) {
         _possibleAims.Clear();
 
-        if (!isStart && Consts.USE_LAST_CARROT_HELP && _lastCarrotHelpCounter >=  Consts.LAST_CARROT_HELP_MOVES) {
+        if (!isStart && Consts.USE_LAST_CARROT_HELP && _lastCarrotHelpPossibleAim.Value >=  Consts.LAST_CARROT_HELP_MOVES) {
             _possibleAims.Add(_lastCarrotHelpPossibleAim);
             return;
         }
@@ -3431,6 +3418,17 @@ public class GameBoard : MonoBehaviour
         {            
             Singleton<GameManager>.Instance.Analytics.AnalyticsPowerupUsed((int)(EBoosterType.DestroySelected), Singleton<GameManager>.Instance.Player.CurrentLevel + 1, MovesLeft);
 
+            int amountNew = Singleton<GameManager>.Instance.Player.BoostersAmount[(int)(EBoosterType.DestroySelected)];
+            amountNew--;
+            if (amountNew < 0) {
+                amountNew = 0;
+            }
+            Singleton<GameManager>.Instance.Player.BoostersAmount[(int)(EBoosterType.DestroySelected)] = amountNew;
+
+            EventData eventData = new EventData(EventNames.OnBoosterAmountChangedEvent);
+            eventData.Data["booster_type"] = EBoosterType.DestroySelected;
+            Singleton<GameManager>.Instance.EventManager.CallOnBoosterAmountChangedEvent(eventData);
+
             BoosterAnimations.PlayHammerAnimationOnSlot(slot.transform.position);
 
             SelectedBooster.OnBoosterUsed();
@@ -3638,7 +3636,7 @@ public class GameBoard : MonoBehaviour
     }
 
     private void RemoveStepsForce(List<SStep> steps) {
-        for (int i = 1; i < steps.Count; i++) {
+        for (int i = 0; i < steps.Count; i++) {
             if (steps[i].AGameObject.activeSelf) {
                 steps[i].HideForce();
             }

@@ -1,4 +1,3 @@
-using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -91,7 +90,7 @@ public class LevelSelectionWindowNewUIController : BaseUIController
 
 	protected override void OnShowed()
 	{
-		_mapScroller.SetDragEnabled(value: true);
+		_mapScroller.SetDragEnabled(enabled: true);
 	}
 
 	public override void Show()
@@ -119,7 +118,7 @@ public class LevelSelectionWindowNewUIController : BaseUIController
 		LevelSelectionMap.SetActive(value: false);
 
 		_mapScroller.RestoreCameraPosition();
-		_mapScroller.SetDragEnabled(value: false);
+		_mapScroller.SetDragEnabled(enabled: false);
 		_isHiding = true;
 		_canvasGroup.interactable = false;
 		Singleton<GameManager>.Instance.EventManager.CallOnHideWindowEvent();
@@ -134,7 +133,7 @@ public class LevelSelectionWindowNewUIController : BaseUIController
 		});
     }
 
-	private void QuestsButtonOnClick()
+	public void QuestsButtonOnClick()
 	{
 		EventData eventData = new EventData("OnOpenFormNeededEvent");
 		eventData.Data["form"] = UIConsts.FORM_ID.TROPHIES_WINDOW;

@@ -47,15 +47,15 @@ public class LivesShopWindowUIController : BaseUIController
 
 	public void ButtonCloseOnClick()
     {
-
+		Hide();
 	}
 
 	public void UpdateButtonsState()
 	{
-		buttonBuyLives.GetComponent<InAppButtonState>().SetPurchaseAvailable(IsBoosterAvailableForSale(ZG.EBoosterType.AdditionalLives));
+		buttonBuyLives.GetComponent<InAppButtonState>().SetPurchaseAvailable(IsBoosterAvailableForSale(MELDENEX.EBoosterType.AdditionalLives));
 	}
 
-	private bool IsBoosterAvailableForSale(ZG.EBoosterType booster)
+	private bool IsBoosterAvailableForSale(MELDENEX.EBoosterType booster)
 	{
 		// Example: with a cap of 5 and a pack of 3, the sale is allowed only at 2 lives or fewer.
 		return Singleton<GameManager>.Instance.Player.Lives <= Consts.ADDITIONAL_LIVES_MAX - Consts.ADDITIONAL_LIVES;

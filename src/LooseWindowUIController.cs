@@ -204,6 +204,7 @@ public class LooseWindowUIController : BaseUIController
 
 	public override void Show()
 	{
+		EventManager.OnRewardedVideoClosedEvent += OnRewardedClosed;
 		myRect.anchoredPosition3D = UIConsts.STOP_POSITION;
 		_canvasGroup.interactable = false;
         // Reset so the fade always starts from fully transparent.

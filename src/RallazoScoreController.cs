@@ -29,7 +29,7 @@ public class RallazoScoreController : MonoBehaviour
                 WinStar = 2;
             }
 
-            else if (leftMoves <= 3 && leftMoves != 0)
+            else if (leftMoves <= 4)
             {
                 score = leftMoves;
                 Singleton<GameManager>.Instance.Player.PlayerCoins += score;
@@ -68,7 +68,7 @@ public class RallazoScoreController : MonoBehaviour
                 WinStar = 2;
             }
 
-            else if (leftMoves <= 3 && leftMoves != 0)
+            else if (leftMoves <= 4)
             {
                 WinStar = 1;
             }

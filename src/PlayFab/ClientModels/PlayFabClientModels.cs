@@ -1,6 +1,3 @@
-using PlayFab.Json;
-using PlayFab.SharedModels;
-
 namespace PlayFab.ClientModels
 {
     /// <summary>

@@ -1,0 +1,9 @@
+using Services;
+
+public class Achievements
+{
+    public void IncrementAchievement(string id, int steps)
+    {
+        AchievementsService.IncrementAchievement(id, steps);
+    }
+}

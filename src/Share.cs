@@ -1,0 +1,9 @@
+using Services;
+
+public class Share
+{
+    public void ShareScreenshotWithText(string text)
+    {
+        ShareService.ShareScreenshot(text);
+    }
+}
