@@ -44,19 +44,22 @@ namespace Play
             return string.Join("  ", parts);
         }
 
-        static void Walk(Transform t, List<string> parts)
+        /// <summary>Texts print quoted, buttons in brackets with their caption (the texts under them), sprites of reward icons in angles.</summary>
+        static void Walk(Transform t, List<string> parts, bool inButton = false)
         {
             if (!t.gameObject.activeSelf) return;
             Button b = t.GetComponent<Button>();
             if (b != null) {
-                Text caption = t.GetComponentsInChildren<Text>().FirstOrDefault();
-                string label = caption != null && caption.text != "" && caption.text != t.name ? t.name + " \"" + caption.text + "\"" : t.name;
+                Text caption = t.GetComponentsInChildren<Text>().FirstOrDefault(x => x.text != "");
+                string label = caption != null && caption.text != t.name ? t.name + " \"" + caption.text.Replace("\n", " ") + "\"" : t.name;
                 parts.Add("[" + label + (b.IsInteractable() ? "" : " (off)") + "]");
-                return;
+                inButton = true;
             }
+            Image image = t.GetComponent<Image>();
+            if (t.name == "RewardIcon" && image != null && image.sprite != null) parts.Add("<" + image.sprite.name + ">");
             Text text = t.GetComponent<Text>();
-            if (text != null && !string.IsNullOrEmpty(text.text)) parts.Add("\"" + text.text.Replace("\n", " ") + "\"");
-            for (int i = 0; i < t.childCount; i++) Walk(t.GetChild(i), parts);
+            if (text != null && !inButton && !string.IsNullOrEmpty(text.text)) parts.Add("\"" + text.text.Replace("\n", " ") + "\"");
+            for (int i = 0; i < t.childCount; i++) Walk(t.GetChild(i), parts, inButton);
         }
 
         static string MapLine()
@@ -82,8 +85,9 @@ namespace Play
         static void Board(StringBuilder sb, GameBoard game)
         {
             if (game == null || game.Slots == null) return;
-            sb.AppendLine($"moves {game.MovesLeft}" + (game.AdditionalMovesLeft > 0 ? "+" + game.AdditionalMovesLeft : "")
-                + (GameBoard.GameType == EGameType.Endless ? $"  points {game.GetTotalPoints()}" : "")
+            sb.AppendLine((GameBoard.GameType == EGameType.Endless ? $"points {game.GetTotalPoints()}"
+                    : $"moves {game.MovesLeft}" + (game.AdditionalMovesLeft > 0 ? "+" + game.AdditionalMovesLeft : ""))
+                + (game.SelectedBooster != null ? "  selected " + game.SelectedBooster.name : "")
                 + $"  state {game.GameState}  pair {Pair(game)}");
             sb.AppendLine("   " + string.Concat(Enumerable.Range(0, GameBoard.WIDTH).Select(x => x.ToString().PadLeft(3))));
             for (int y = GameBoard.HEIGHT - 1; y >= 0; y--) {

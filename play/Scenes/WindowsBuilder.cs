@@ -85,7 +85,7 @@ namespace Play
             });
             B("Home", t, () => w.EscapeOnClick(), "Home", -400f, 860f);
             MenuBuilder.LivesPanel(t, 0f, 860f, w.LivesPanelOnClick);
-            // B("Quests", t, w.QuestsButtonOnClick, "Trophies", 400f, 860f);  (needs the GAPS A13 mend)
+            B("Quests", t, w.QuestsButtonOnClick, "Trophies", 400f, 860f);
             LevelList(t);
         }
 
@@ -291,8 +291,10 @@ namespace Play
                 slot.ExplodeEffect = go.RectChild("Explode").Add<ParticleSystem>();
                 slot.ExplodeEffect.gameObject.SetActive(false);
                 slot.GiftImage = Ui.Image("Gift", go.transform);
+                Ui.Text("Label", slot.GiftImage.transform, "gift");
                 slot.GiftIcon = Ui.Image("GiftIcon", go.transform);
                 slot.GreenCheckMark = Ui.Image("Taken", go.transform);
+                Ui.Text("Label", slot.GreenCheckMark.transform, "taken");
                 w.Boxes[i] = slot;
             }
             w.OkButton = B("Ok", t, w.OkButtonOnClick, "OK", 0f, -500f);
@@ -308,6 +310,7 @@ namespace Play
                 var box = go.Add<PrizeBox>();
                 box.PrizeRewardPrefab = prize;
                 box.Box = Ui.Image("Box", go.transform).gameObject;
+                Ui.Text("Label", box.Box.transform, "?");
                 box.BlowParticle = go.RectChild("Blow").Add<ParticleSystem>();
                 go.Add<Button>().onClick.AddListener(box.OnBoxPressed);
                 w.Boxes[i] = box;

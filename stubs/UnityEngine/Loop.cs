@@ -19,6 +19,7 @@ namespace UnityEngine
         internal static List<Invocation> _invokes = new List<Invocation>();
         internal static List<(Object obj, float at)> _destroys = new List<(Object, float)>();
         internal static bool _building, _inFrame;
+        static HashSet<Renderer> _visible = new HashSet<Renderer>();
         static readonly Dictionary<(Type, string, int), MethodInfo> _methods = new Dictionary<(Type, string, int), MethodInfo>();
 
         internal class Invocation { public MonoBehaviour target; public string method; public float at, rate; }
@@ -40,7 +41,7 @@ namespace UnityEngine
                 g._destroyed = true;
                 g._components.ForEach(c => c._destroyed = true);
             }
-            _objects.Clear(); _coroutines.Clear(); _invokes.Clear(); _destroys.Clear();
+            _objects.Clear(); _coroutines.Clear(); _visible.Clear(); _invokes.Clear(); _destroys.Clear();
             _building = _inFrame = false;
             Time._time = Time._unscaledTime = 0; Time._frameCount = 0; Time.timeScale = 1;
             Time._deltaTime = Time._unscaledDeltaTime = FixedDelta;
@@ -61,7 +62,10 @@ namespace UnityEngine
             Time._unscaledDeltaTime = FixedDelta;
             Time._deltaTime = FixedDelta * Time.timeScale;
             Input.BeginFrame();
-            var behaviours = Behaviours();
+            var active = new List<GameObject>();
+            foreach (var g in _objects) if (g._transform._parent == null && !g._asset) AddActive(g, active);
+            var comps = active.SelectMany(g => g._components).ToList();
+            var behaviours = comps.OfType<MonoBehaviour>().ToList();
             foreach (var b in behaviours)
                 if (!b._started && b._awoken && b.isActiveAndEnabled) { b._started = true; Send(b, "Start"); }
             foreach (var b in behaviours) if (b._started && b.isActiveAndEnabled) Send(b, "Update");
@@ -78,9 +82,12 @@ namespace UnityEngine
                 Send(i.target, i.method);
             }
             global::LeanTween.Update();
-            foreach (var a in Components<Animator>()) if (a.isActiveAndEnabled) a.Tick();
+            foreach (var a in comps.OfType<Animator>()) if (a.isActiveAndEnabled) a.Tick();
             var cam = Camera.main;
-            foreach (var r in Components<Renderer>()) r.CheckVisible(cam);
+            var visible = comps.OfType<Renderer>().Where(r => r.InView(cam)).ToHashSet();
+            foreach (var r in _visible) if (!visible.Contains(r)) r.SetVisible(false);
+            foreach (var r in visible) r.SetVisible(true);
+            _visible = visible;
             foreach (var d in _destroys.Where(d => Time.time + 1e-4f >= d.at).ToList()) { _destroys.Remove(d); DestroyNow(d.obj); }
             SceneManager.Tick();
             _inFrame = false;
@@ -89,9 +96,15 @@ namespace UnityEngine
             Time._unscaledTime += Time._unscaledDeltaTime;
         }
 
-        static List<MonoBehaviour> Behaviours() => Components<MonoBehaviour>();
-        internal static List<T> Components<T>() where T : Component =>
-            _objects.Where(g => !g._destroyed).SelectMany(g => g._components).OfType<T>().ToList();
+        static void AddActive(GameObject g, List<GameObject> list)
+        {
+            if (!g._activeSelf || g._destroyed) return;
+            list.Add(g);
+            foreach (var c in g._transform._children) AddActive(c.gameObject, list);
+        }
+
+        internal static IEnumerable<T> Components<T>() where T : Component =>
+            _objects.Where(g => !g._destroyed).SelectMany(g => g._components).OfType<T>();
 
         // Self and descendants, depth first in sibling order.
         internal static IEnumerable<GameObject> Tree(GameObject go)

@@ -45,18 +45,15 @@ namespace UnityEngine
         public Material material => _material ??= new Material { name = name };
         internal virtual Vector2 WorldSize => Vector2.zero;
 
-        // OnBecameVisible/OnBecameInvisible when the renderer enters or leaves Camera.main's view.
-        internal void CheckVisible(Camera cam)
+        internal bool InView(Camera cam)
         {
-            bool v = false;
-            if (cam != null && enabled && gameObject.activeInHierarchy) {
-                var c = cam.transform.position; var p = transform.position; var s = WorldSize;
-                float h = cam.orthographicSize, w = h * cam.aspect;
-                v = Mathf.Abs(p.x - c.x) <= w + Mathf.Abs(s.x) / 2 && Mathf.Abs(p.y - c.y) <= h + Mathf.Abs(s.y) / 2;
-            }
-            SetVisible(v);
+            if (cam == null || !enabled || !IsAlive(this) || !gameObject.activeInHierarchy) return false;
+            var c = cam.transform.position; var p = transform.position; var s = WorldSize;
+            float h = cam.orthographicSize, w = h * cam.aspect;
+            return Mathf.Abs(p.x - c.x) <= w + Mathf.Abs(s.x) / 2 && Mathf.Abs(p.y - c.y) <= h + Mathf.Abs(s.y) / 2;
         }
 
+        // OnBecameVisible/OnBecameInvisible when the renderer enters or leaves Camera.main's view.
         internal void SetVisible(bool v)
         {
             if (_visible == v) return;
