@@ -17,21 +17,24 @@ namespace Play
     /// </summary>
     public static class Host
     {
-        public const string LoadingSceneName = "Loading";
         const float SETTLE_TIME = 0.5f;
         const float START_TIMEOUT = 30f;
+
+        static bool _running;
 
         /// <summary>Resets the engine, loads the loading scene and runs until the main menu shows.</summary>
         public static string Start()
         {
             Quit();
+            _running = true;
             EngineLoop.Reset();
             Ui.Reset();
+            GameSceneBuilder.Reset();
             ResetGameStatics();
             Screen.SetResolution(1080, 1920, false);
-            SceneManager.Register(LoadingSceneName, LoadingSceneBuilder.Build);
+            SceneManager.Register(GameFlow.LOADING_SCENE, LoadingSceneBuilder.Build);
             SceneManager.Register(GameFlow.SceneToTransit, GameSceneBuilder.Build);
-            SceneManager.LoadScene(LoadingSceneName);
+            SceneManager.LoadScene(GameFlow.LOADING_SCENE);
 
             var sb = new StringBuilder();
             string shown = null;
@@ -92,9 +95,11 @@ namespace Play
             }
         }
 
-        /// <summary>Unity's application quit: OnApplicationQuit on every behaviour (the game saves there).</summary>
+        /// <summary>Unity's application quit: OnApplicationQuit on every behaviour (the game saves there); once a start.</summary>
         public static void Quit()
         {
+            if (!_running) return;
+            _running = false;
             foreach (MonoBehaviour mb in EngineLoop.AllObjects.SelectMany(g => g.GetComponents<MonoBehaviour>()).ToList())
                 mb.GetType().GetMethod("OnApplicationQuit", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(mb, null);
         }
@@ -110,6 +115,8 @@ namespace Play
             LivesPanel.NeedTimerUpdate = false;
             LivesPanel.LastSeconds = 0;
             GameBoard.GameType = EGameType.None;
+            GameFlow.SceneToTransit = UIConsts.SCENE_ID.GAME_SCENE_WEBGL.ToString();
+            GameFlow.DenyHideClickCatcher = false;
         }
 
         static bool MainMenuShown()

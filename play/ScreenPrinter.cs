@@ -26,8 +26,11 @@ namespace Play
             foreach (GameObject set in GameSceneBuilder.UiSets.Where(s => s.activeInHierarchy))
                 sb.AppendLine("[" + set.name + "] " + Contents(set));
             if (GameSceneBuilder.Map != null && GameSceneBuilder.Map.activeInHierarchy) sb.AppendLine(MapLine());
-            if (gm.CurrentMenu == UISetType.LeveledGame || gm.CurrentMenu == UISetType.EndlessGame) Board(sb, gm.Game);
-            foreach (BaseUIController w in GameSceneBuilder.Windows.Where(w => w != null && w.gameObject.activeInHierarchy))
+            // A board with pieces stays in view behind the loose window.
+            if (gm.CurrentMenu == UISetType.LeveledGame || gm.CurrentMenu == UISetType.EndlessGame
+                || gm.CurrentMenu == UISetType.Global && gm.Game != null && gm.Game.GetPipesCount() > 0) Board(sb, gm.Game);
+            // Windows bottom to top.
+            foreach (BaseUIController w in GameSceneBuilder.Windows.Where(w => w != null && w.gameObject.activeInHierarchy).OrderBy(w => w.transform.GetSiblingIndex()))
                 sb.AppendLine("window " + w.gameObject.name + ": " + Contents(w.gameObject));
             TutorPopup tutor = gm.Game != null ? gm.Game.GetTutorPopup() : null;
             if (tutor != null && tutor.AGameObject.activeInHierarchy) sb.AppendLine("tutorial: " + Contents(tutor.AGameObject));
@@ -50,8 +53,8 @@ namespace Play
             if (!t.gameObject.activeSelf) return;
             Button b = t.GetComponent<Button>();
             if (b != null) {
-                Text caption = t.GetComponentsInChildren<Text>().FirstOrDefault(x => x.text != "");
-                string label = caption != null && caption.text != t.name ? t.name + " \"" + caption.text.Replace("\n", " ") + "\"" : t.name;
+                string caption = string.Join(" ", t.GetComponentsInChildren<Text>().Where(x => x.text != "").Select(x => x.text.Replace("\n", " ")));
+                string label = caption != "" && caption != t.name ? t.name + " \"" + caption + "\"" : t.name;
                 parts.Add("[" + label + (b.IsInteractable() ? "" : " (off)") + "]");
                 inButton = true;
             }
@@ -59,7 +62,29 @@ namespace Play
             if (t.name == "RewardIcon" && image != null && image.sprite != null) parts.Add("<" + image.sprite.name + ">");
             Text text = t.GetComponent<Text>();
             if (text != null && !inButton && !string.IsNullOrEmpty(text.text)) parts.Add("\"" + text.text.Replace("\n", " ") + "\"");
-            for (int i = 0; i < t.childCount; i++) Walk(t.GetChild(i), parts, inButton);
+            ScrollRect scroll = t.GetComponent<ScrollRect>();
+            for (int i = 0; i < t.childCount; i++) {
+                Transform child = t.GetChild(i);
+                if (scroll != null && child == scroll.content) {
+                    // Only what the scroll view shows.
+                    for (int j = 0; j < child.childCount; j++)
+                        if (Overlaps(child.GetChild(j), t)) Walk(child.GetChild(j), parts, inButton);
+                }
+                else Walk(child, parts, inButton);
+            }
+        }
+
+        static bool Overlaps(Transform a, Transform b)
+        {
+            Vector2 sa = Size(a), sb = Size(b);
+            Vector3 d = a.position - b.position;
+            return Mathf.Abs(d.x) * 2f < sa.x + sb.x - 1f && Mathf.Abs(d.y) * 2f < sa.y + sb.y - 1f;
+        }
+
+        static Vector2 Size(Transform t)
+        {
+            Vector2 size = t is RectTransform rt ? rt.sizeDelta : Vector2.zero;
+            return new Vector2(size.x * t.lossyScale.x, size.y * t.lossyScale.y);
         }
 
         static string MapLine()

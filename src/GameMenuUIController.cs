@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The main menu. Its buttons open the game-mode window and the weekly-reward window.
+/// The main menu. Its buttons open the game-mode, weekly-reward and daily prize-box windows.
 /// </summary>
 public class GameMenuUIController : MonoBehaviour
 {
@@ -13,6 +13,11 @@ public class GameMenuUIController : MonoBehaviour
     public void ButtonWeeklyRewardOnClick()
     {
         OpenForm(UIConsts.FORM_ID.WEEKLY_REWARD_WINDOW);
+    }
+
+    public void ButtonDailyRewardsOnClick()
+    {
+        OpenForm(UIConsts.FORM_ID.DAILY_REWARDS_WINDOW);
     }
 
     private void OpenForm(UIConsts.FORM_ID form)

@@ -1,12 +1,6 @@
-// Stand-in for PlayFab's SDK type PlayFabError (the error handed to a failed call's callback).
+// Stand-in for PlayFab's SDK type PlayFabError (the error a failed call hands its callback); the code only
+// names the type.
 namespace PlayFab
 {
-    public class PlayFabError
-    {
-        public int HttpCode;
-        public string HttpStatus;
-        public string ErrorMessage;
-
-        public string GenerateErrorReport() => HttpStatus + " " + HttpCode + ": " + ErrorMessage;
-    }
+    public class PlayFabError { }
 }

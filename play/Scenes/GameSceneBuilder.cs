@@ -18,6 +18,14 @@ namespace Play
         public static GameObject[] UiSets = new GameObject[0];
         public static BaseUIController[] Windows = new BaseUIController[0];
 
+        /// <summary>Forgets the objects of an earlier start.</summary>
+        public static void Reset()
+        {
+            MainMenu = Map = null;
+            UiSets = new GameObject[0];
+            Windows = new BaseUIController[0];
+        }
+
         public static void Build()
         {
             Ui.Root("GameManager").Add<GameManager>();

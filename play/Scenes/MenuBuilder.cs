@@ -23,6 +23,7 @@ namespace Play
             var controller = menu.Add<GameMenuUIController>();
             Ui.Text("Title", menu.transform, "Rabbits and carrots", 0f, 600f);
             Ui.Button("Play", menu.transform, controller.ButtonPlayOnClick, "Play", 0f, -200f);
+            Ui.Button("DailyBoxes", menu.transform, controller.ButtonDailyRewardsOnClick, "Prize boxes", 350f, -600f);
 
             Button weekly = Ui.Button("WeeklyReward", menu.transform, controller.ButtonWeeklyRewardOnClick, null, -350f, -600f);
             Text caption = Ui.Text("Caption", weekly.transform, "Daily bonus");
@@ -36,6 +37,8 @@ namespace Play
 
             LivesPanel(menu.transform, 0f, 850f, null);
             Ui.Text("FPS", menu.transform, "", 450f, 900f).gameObject.Add<fps>();
+            GameObject counter = Ui.Rect("FPSCounter", menu.transform, 450f, 850f);
+            counter.Add<FPSCounter>().fpsText = Ui.Text("Text", counter.transform);
             return controller;
         }
 
@@ -58,6 +61,7 @@ namespace Play
                 ? Ui.Button("Lives", parent, onClick, null, x, y, 300f, 100f).gameObject
                 : Ui.Rect("Lives", parent, x, y, 300f, 100f);
             CanvasGroup group = go.Group();
+            Ui.Text("Label", go.transform, "lives:", -160f, 0f);
             GameObject count = go.RectChild("Count", -100f, 0f, 80f, 80f);
             Text amount = Ui.Text("Amount", count.transform);
             Text timerText = Ui.Text("Timer", go.transform, "", 40f, 0f);

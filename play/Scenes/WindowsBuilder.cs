@@ -96,7 +96,9 @@ namespace Play
         static void LevelList(Transform window)
         {
             GameObject panel = Ui.Rect("LevelList", window, 0f, 0f, 1000f, 1400f);
-            GameObject content = panel.RectChild("Pages", 0f, 0f, 1000f, 1200f);
+            // The pages' strip starts at the view's top left corner.
+            GameObject content = panel.RectChild("Pages", -500f, 600f, 1000f, 1200f);
+            content.GetComponent<RectTransform>().pivot = new Vector2(0f, 1f);
             panel.Add<ScrollRect>().content = content.GetComponent<RectTransform>();
             var list = panel.Add<LevelSelectionButtons>();
             list.PagesProgressContainer = panel.RectChild("PageDots", 0f, -650f, 400f, 40f).GetComponent<RectTransform>();
@@ -149,7 +151,7 @@ namespace Play
             moreButton = UB("WatchMoreAds", popup.transform, more, caption, 0f, 100f);
             badge = Ui.Text("OnlyNow", popup.transform, "Only now!", 0f, 250f).gameObject;
             B("MoreAdsOk", popup.transform, ok, "No, thanks", 0f, -150f);
-            return popup;
+            return popup.Inactive();
         }
 
         static void LeveledStatistic()
@@ -240,7 +242,9 @@ namespace Play
             var w = Window<TrophiesWindowUIController>("TrophiesWindow", UIConsts.FORM_ID.TROPHIES_WINDOW, "Trophies");
             Transform t = w.transform;
             GameObject scroll = t.gameObject.RectChild("Scroll", 0f, -50f, 800f, 1000f);
-            GameObject content = scroll.RectChild("Content", 0f, 0f, 800f, 1000f);
+            // The content hangs from the view's top, as its anchors and pivot put it in the editor.
+            GameObject content = scroll.RectChild("Content", 0f, 500f, 800f, 1000f);
+            content.GetComponent<RectTransform>().pivot = new Vector2(0.5f, 1f);
             scroll.Add<ScrollRect>().content = content.GetComponent<RectTransform>();
             w.ScrollObject = scroll;
             foreach (ETrophyType type in Enum.GetValues(typeof(ETrophyType))) {

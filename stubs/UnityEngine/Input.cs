@@ -12,7 +12,7 @@ namespace UnityEngine
         public TouchPhase phase;
     }
 
-    public enum KeyCode { None, Escape, Space, Return, Backspace, LeftArrow, RightArrow, UpArrow, DownArrow }
+    public enum KeyCode { None, Escape }
 
     public static class Input
     {
