@@ -216,7 +216,7 @@ namespace Play
             GameObject go;
             switch (type) {
                 case EPipeType.Blocker: {
-                    // Colours 0-2 are stones that fall, 3-4 stumps that stay.
+                    // Colour 0 a stump (sinks with its row), 1-2 stones (also fall into a gap below), 3-4 fixed rocks.
                     var p = Piece<Pipe_Blocker>("Pipe_Blocker", type, 0, "blocker_back", out go);
                     p.Icon = Ui.Renderer("Icon", go.transform, "blocker_0");
                     p.Sprites = Enumerable.Range(0, 5).Select(i => Ui.Sprite("blocker_" + i)).ToList();
