@@ -5,14 +5,11 @@ using Services;
 
 /// <summary>
 /// Loads and saves the player's data as JSON: locally through PlayerPrefs and to cloud save. When the
-/// cloud copy was changed elsewhere and differs from the local data, the player chooses in
-/// SAVE_DATA_WINDOW.
+/// cloud copy differs from the local data, the player chooses in SAVE_DATA_WINDOW.
 /// </summary>
 public class Settings
 {
     private const string USER_KEY = "User";
-    // The JSON this device last sent to cloud save.
-    private const string SYNCED_KEY = "CloudSynced";
 
     [Serializable]
     public class SaveData
@@ -23,7 +20,8 @@ public class Settings
     public UserData User;
     /// <summary>The copy in cloud save; its User is null when there is none.</summary>
     public SaveData buffData = new SaveData();
-    private string _cloudJson;
+    // Set at load: the life refill in GameManager.Awake changes User before CheckCloudData runs.
+    private bool _cloudDiffers;
 
     /// <summary>Reads the local data (a new player gets the starting values) and the cloud copy.</summary>
     public void Load()
@@ -31,14 +29,14 @@ public class Settings
         string local = PlayerPrefs.GetString(USER_KEY, string.Empty);
         User = local == string.Empty ? new UserData() : JsonUtility.FromJson<UserData>(local);
 
-        _cloudJson = CloudSave.Load(USER_KEY);
-        buffData.User = _cloudJson == null ? null : JsonUtility.FromJson<UserData>(_cloudJson);
+        string cloud = CloudSave.Load(USER_KEY);
+        buffData.User = cloud == null ? null : JsonUtility.FromJson<UserData>(cloud);
+        _cloudDiffers = cloud != null && cloud != local;
     }
 
     public void CheckCloudData()
     {
-        if (_cloudJson == null || _cloudJson == PlayerPrefs.GetString(SYNCED_KEY, string.Empty)
-         || JsonUtility.ToJson(buffData.User) == JsonUtility.ToJson(User))
+        if (!_cloudDiffers)
         {
             return;
         }
@@ -54,7 +52,6 @@ public class Settings
         if (toCloud)
         {
             CloudSave.Save(USER_KEY, json);
-            PlayerPrefs.SetString(SYNCED_KEY, json);
         }
         PlayerPrefs.Save();
     }

@@ -103,7 +103,7 @@ public class TrophiesWindowUIController : BaseUIController {
         {
             // This jumps straight to the quest without the Update lerp. An out-of-range quest
             // leaves the selection unchanged.
-            _targetV = (_border - _items[quest].GetComponent<RectTransform>().anchoredPosition.y) / (_border * 2 - _containerHeight);
+            _targetV = 1 - (_border - _items[quest].GetComponent<RectTransform>().anchoredPosition.y) / (_border * 2 - _containerHeight);
             _scrollRect.verticalNormalizedPosition = _targetV;
 
             _currentSelected = quest;

@@ -36,8 +36,10 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            // Forgotten objects count as destroyed (no messages); prefabs stay usable.
-            foreach (var g in _objects.Where(g => !g.IsAsset)) {
+            // The game ends: every object is destroyed, awakened behaviours get OnDestroy (they leave
+            // static events there); prefabs stay usable.
+            foreach (var g in _objects.Where(g => !g.IsAsset).ToList()) {
+                foreach (var mb in g._components.OfType<MonoBehaviour>().Where(m => m._awoken && !m._destroyed).ToList()) Send(mb, "OnDestroy");
                 g._destroyed = true;
                 g._components.ForEach(c => c._destroyed = true);
             }
