@@ -61,8 +61,11 @@ public class LivesPanel : MonoBehaviour
         UserData user = GameManager.Instance.Player;
         CurrentAmount = user.Lives;
         // A pending credit costs one life, never going below zero, before offline refill is
-        // counted.
+        // counted. From full, the refill clock starts now, as when RemoveLives spends a life.
         if (user.LivesCredit > 0) {
+            if (user.Lives == Consts.MAX_LIVES_COUNT) {
+                user.LivesStartCounterTime = DateTime.Now.Ticks;
+            }
             user.Lives--;
             if (user.Lives < 0) {
                 user.Lives = 0;
