@@ -77,9 +77,12 @@ namespace Play
                         Drag(SlotScreen(I(a, 1), I(a, 2)), SlotScreen(I(a, 3), I(a, 4)));
                         break;
                     case "click":
+                        int shared = Services.ShareService.Sent.Count;
                         string err = Click(string.Join(" ", a.Skip(1)));
                         if (err != null) return err + "\n";
-                        break;
+                        EngineLoop.Run(SETTLE_TIME);
+                        // The share sheet shows what the game handed it.
+                        return string.Concat(Services.ShareService.Sent.Skip(shared).Select(t => "shared: " + t + "\n"));
                     case "esc":
                         Input.PressKey(KeyCode.Escape);
                         EngineLoop.Frame();
@@ -106,6 +109,9 @@ namespace Play
 
         static void ResetGameStatics()
         {
+            // A new run starts with no subscribers, as a fresh process would.
+            foreach (FieldInfo f in typeof(EventManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+                if (f.FieldType == typeof(EventController.MethodContainer)) f.SetValue(null, null);
             TutorPopup.NEEDED_A = new BoardPos(-1, -1);
             TutorPopup.NEEDED_B = new BoardPos(-1, -1);
             TutorPopup.IS_BLOCKED_BY_BLOCKER = false;
@@ -176,6 +182,10 @@ namespace Play
             GameObject go = EngineLoop.AllObjects.Where(o => o.name == name && o.activeInHierarchy)
                 .OrderBy(o => o.GetComponent<Button>() != null).ThenBy(DrawOrder, StringComparer.Ordinal).LastOrDefault();
             if (go == null) return "no active object named '" + name + "'";
+            for (Transform t = go.transform; t != null; t = t.parent) {
+                CanvasGroup group = t.GetComponent<CanvasGroup>();
+                if (group != null && !group.blocksRaycasts) return "'" + name + "' takes no clicks";
+            }
             Button button = go.GetComponent<Button>();
             if (button != null) {
                 if (!button.IsInteractable()) return "'" + name + "' is not interactable";

@@ -2611,8 +2611,8 @@ public class GameBoard : MonoBehaviour
                                 .setOnComplete(() => {
                                     pipeB.transform.position = _posBFinalSwap;
                                     pipeB.UpdateLayers(pipeB.Y);
-                                    CheckIfLoose();
                                     Singleton<GameManager>.Instance.Game.GetTutorPopup().HideCurrentPopup();
+                                    CheckIfLoose();
                                 });
     }
 
@@ -3418,6 +3418,10 @@ public class GameBoard : MonoBehaviour
         {            
             Singleton<GameManager>.Instance.Analytics.AnalyticsPowerupUsed((int)(EBoosterType.DestroySelected), Singleton<GameManager>.Instance.Player.CurrentLevel + 1, MovesLeft);
 
+            BoosterAnimations.PlayHammerAnimationOnSlot(slot.transform.position);
+
+            SelectedBooster.OnBoosterUsed();
+
             int amountNew = Singleton<GameManager>.Instance.Player.BoostersAmount[(int)(EBoosterType.DestroySelected)];
             amountNew--;
             if (amountNew < 0) {
@@ -3429,9 +3433,6 @@ public class GameBoard : MonoBehaviour
             eventData.Data["booster_type"] = EBoosterType.DestroySelected;
             Singleton<GameManager>.Instance.EventManager.CallOnBoosterAmountChangedEvent(eventData);
 
-            BoosterAnimations.PlayHammerAnimationOnSlot(slot.transform.position);
-
-            SelectedBooster.OnBoosterUsed();
             if (slot.X == TutorPopup.NEEDED_A.x && slot.Y == TutorPopup.NEEDED_A.y) {
                 _tutorPopup.HideCurrentPopup();
             }

@@ -67,6 +67,11 @@ public class LooseWindowUIController : BaseUIController
         // passed to ResumeGame.
         _movesEarned = 0;
         _checkInternetTimer = 0f;
+		// Each defeat offers the first video again.
+		ShowAdsButton.gameObject.SetActive(value: true);
+		MoreAdsPopup.SetActive(value: false);
+		ShowMoreAdsButton.GetComponent<Button>().interactable = true;
+		OnlyNowBadge.SetActive(value: true);
 		return true;
 	}
 

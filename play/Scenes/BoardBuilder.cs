@@ -86,6 +86,28 @@ namespace Play
 
             EndlessHud = Ui.Rect("EndlessHud", canvas, 0f, 0f, 1080f, 1920f);
             Ui.Text("Mode", EndlessHud.transform, "Endless", -380f, 760f);
+            EndlessHud.Add<PointsPanel>(p => p.AText = Ui.Text("Points", EndlessHud.transform, "0", 380f, 760f));
+        }
+
+        /// <summary>The endless score: the board's total points, shown again whenever they change.</summary>
+        public class PointsPanel : MonoBehaviour
+        {
+            public Text AText;
+
+            private void Awake()
+            {
+                EventManager.OnResourcesChangedEvent += OnResourcesChanged;
+            }
+
+            private void OnDestroy()
+            {
+                EventManager.OnResourcesChangedEvent -= OnResourcesChanged;
+            }
+
+            private void OnResourcesChanged(EventData e)
+            {
+                AText.text = GameManager.Instance.Game.GetTotalPoints().ToString();
+            }
         }
 
         static SequencePipe QueuePipe(string name, GameObject parent, float x)
