@@ -665,7 +665,9 @@ public class GameBoard : MonoBehaviour
         LevelData tempLevelData = new LevelData();
 
         UserData user = Singleton<GameManager>.Instance.Player;
-        // With no saved board, a fresh endless game starts and the endless counters are reset. The
+        // The carrots are counted again as CreateLevel creates them, on a resumed board too.
+        user.EndlessCarrotsCount = 0;
+        // With no saved board, a fresh endless game starts and the other endless counters are reset. The
         // saved board is only filled in for that fresh start.
         if (user.SavedGame == null || user.SavedGame.Slots.Count == 0) {
             tempLevelData = Singleton<GameManager>.Instance.GameData.StartLevelData;
@@ -673,7 +675,6 @@ public class GameBoard : MonoBehaviour
             user.EndlessCloudsQueue = 0;
             user.EndlessBlockersQueue.Clear();
             user.EndlessStraightCarrotsNeeded = Consts.ENDLESS_STRAIGHT_CARROTS_NEEDED;
-            user.EndlessCarrotsCount = 0;
             user.EndlessStraightCarrotsCounter = 0;
             isFirstGame = true;
         } else {

@@ -37,6 +37,11 @@ public class EndlessTests : HostTest
         Assert.Equal(UISetType.EndlessGame, Game.CurrentMenu);
         Assert.Equal(board, BoardSetup.Codes());
         Assert.Equal(Consts.POINTS_FOR_MATCH, Board.GetTotalPoints());
+
+        // A rabbit that runs home on the resumed board is replaced as on a fresh one.
+        Run(BoardSetup.LeaveOnlyPairInRow(1), "wait 6");
+        Assert.Equal(2 * Consts.POINTS_FOR_MATCH + Consts.POINTS_FOR_RABBITS_RUN, Board.GetTotalPoints());
+        Assert.Equal(2, Board.GetAmountOfRabbits());
     }
 
     [Fact]

@@ -89,27 +89,6 @@ namespace Play
             EndlessHud.Add<PointsPanel>(p => p.AText = Ui.Text("Points", EndlessHud.transform, "0", 380f, 760f));
         }
 
-        /// <summary>The endless score: the board's total points, shown again whenever they change.</summary>
-        public class PointsPanel : MonoBehaviour
-        {
-            public Text AText;
-
-            private void Awake()
-            {
-                EventManager.OnResourcesChangedEvent += OnResourcesChanged;
-            }
-
-            private void OnDestroy()
-            {
-                EventManager.OnResourcesChangedEvent -= OnResourcesChanged;
-            }
-
-            private void OnResourcesChanged(EventData e)
-            {
-                AText.text = GameManager.Instance.Game.GetTotalPoints().ToString();
-            }
-        }
-
         static SequencePipe QueuePipe(string name, GameObject parent, float x)
         {
             var image = Ui.Image(name, parent.transform, "chip_0", x, 0f, 120f, 120f);
