@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Daily prize boxes: each box hides a random booster; the first box tapped shakes, bursts and
-/// gives its booster, the others shrink away, and the window closes.
+/// Daily prize boxes: each box hides a random booster; once a day the first box tapped shakes, bursts
+/// and gives its booster, the others shrink away, and the window closes.
 /// </summary>
 public class DailyRewardsWindowUIController : BaseUIController
 {
@@ -25,9 +25,12 @@ public class DailyRewardsWindowUIController : BaseUIController
 
     public void OnBoxPressed(PrizeBox box)
     {
-        if (_isHiding || _boxOpened)
+        // A box opens once a day.
+        UserData user = Singleton<GameManager>.Instance.Player;
+        if (_isHiding || _boxOpened || new System.TimeSpan(System.DateTime.Now.Ticks - user.DailyBoxOpenedTime).Days < 1)
             return;
         _boxOpened = true;
+        user.DailyBoxOpenedTime = System.DateTime.Now.Ticks;
 
         box.PlayOpenAnimation();
         foreach (PrizeBox other in Boxes)
@@ -36,7 +39,7 @@ public class DailyRewardsWindowUIController : BaseUIController
                 other.HideBox();
         }
 
-        Singleton<GameManager>.Instance.Player.BoostersAmount[(int)box.RewardType]++;
+        user.BoostersAmount[(int)box.RewardType]++;
         EventData boosterChangedEvent = new EventData("OnBoosterAmountChangedEvent");
         boosterChangedEvent.Data["booster_type"] = box.RewardType;
         Singleton<GameManager>.Instance.EventManager.CallOnBoosterAmountChangedEvent(boosterChangedEvent);

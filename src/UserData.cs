@@ -53,6 +53,7 @@ namespace MELDENEX
         public List<EBoosterType> WeeklyRewards = new List<EBoosterType>();
         public int WeeklyRewardsDayIndex = 0;
         public long DailyRewardCounterTime = 0;
+        public long DailyBoxOpenedTime = 0;
         public EBoosterType LastReward = EBoosterType.None;
         public bool AskedForPushNotifications = false;
 
@@ -83,7 +84,7 @@ namespace MELDENEX
 
         public void RemoveLives(int amount)
         {
-            Lives -= amount;
+            Lives = Math.Max(0, Lives - amount);
             EventData e = new EventData("OnLivesCountChangedEvent");
             e.Data["sign"] = "-";
             LivesPanel.OnLivesCountChangedStatic(e);

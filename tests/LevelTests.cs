@@ -122,6 +122,20 @@ public class LevelTests : HostTest
     }
 
     [Fact]
+    public void LosingAtOneLifeThenRestartingAndLosingAgainLeavesLivesAtZero()
+    {
+        Play(5);
+        Game.Player.LivesStartCounterTime = System.DateTime.Now.Ticks;
+        Game.Player.RemoveLives(Consts.MAX_LIVES_COUNT - 1);
+        for (int loss = 0; loss < 2; loss++) {
+            Board.MovesLeft = 1;
+            Assert.Contains("window LooseWindow", Run(BoardSetup.QueuePairDrag(), "wait 4", "show"));
+            Assert.Equal(0, Game.Player.Lives);
+            Run("click Restart", "wait 3");
+        }
+    }
+
+    [Fact]
     public void EmptyingARowDropsTheRowsAboveByOneAndNewChipsFillTheTop()
     {
         Play(5);

@@ -40,7 +40,7 @@ public class RewardTests : HostTest
     }
 
     [Fact]
-    public void PrizeBoxBurstsAndGivesItsBoosterOnce()
+    public void PrizeBoxBurstsAndGivesItsBoosterOnceADay()
     {
         Start();
         Run("click DailyBoxes");
@@ -59,5 +59,12 @@ public class RewardTests : HostTest
         Assert.Equal(Vector3.zero, window.Boxes[0].Box.transform.localScale);
 
         Assert.DoesNotContain("DailyRewardsWindow", Run("wait 4", "show"));
+
+        // Opened again the same day, the boxes give nothing; a day later they give again.
+        Run("click DailyBoxes", "click Box1", "wait 5", "esc");
+        Assert.Equal(start.Sum() + 1, Game.Player.BoostersAmount.Sum());
+        Game.Player.DailyBoxOpenedTime -= TimeSpan.TicksPerDay;
+        Run("click DailyBoxes", "click Box1");
+        Assert.Equal(start.Sum() + 2, Game.Player.BoostersAmount.Sum());
     }
 }
