@@ -14,13 +14,12 @@ public static class Extensions
         }
     }
 
-    /// <summary>The entries as two lists, in insertion order.</summary>
+    /// <summary>The values as a list, in insertion order.</summary>
     public static KVPList<TKey, TValue> ToKVPList<TKey, TValue>(this Dictionary<TKey, TValue> dictionary)
     {
         KVPList<TKey, TValue> res = new KVPList<TKey, TValue>();
         foreach (KeyValuePair<TKey, TValue> pair in dictionary)
         {
-            res.Keys.Add(pair.Key);
             res.Values.Add(pair.Value);
         }
         return res;
@@ -29,6 +28,5 @@ public static class Extensions
 
 public class KVPList<TKey, TValue>
 {
-    public List<TKey> Keys = new List<TKey>();
     public List<TValue> Values = new List<TValue>();
 }

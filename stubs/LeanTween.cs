@@ -7,7 +7,7 @@ using UnityEngine;
 
 public enum LeanTweenType
 {
-    notUsed, linear, easeInQuad, easeOutQuad, easeInOutQuad, easeInSine, easeOutSine, easeInOutSine,
+    linear, easeInSine, easeOutSine, easeInOutSine,
     easeInBack, easeOutBack, easeInOutBack, once, clamp, pingPong
 }
 
@@ -192,9 +192,6 @@ public static class LeanTween
     {
         const float c1 = 1.70158f, c2 = c1 * 1.525f, c3 = c1 + 1f;
         switch (ease) {
-            case LeanTweenType.easeInQuad: return t * t;
-            case LeanTweenType.easeOutQuad: return 1f - (1f - t) * (1f - t);
-            case LeanTweenType.easeInOutQuad: return t < 0.5f ? 2f * t * t : 1f - MathF.Pow(-2f * t + 2f, 2f) / 2f;
             case LeanTweenType.easeInSine: return 1f - MathF.Cos(t * MathF.PI / 2f);
             case LeanTweenType.easeOutSine: return MathF.Sin(t * MathF.PI / 2f);
             case LeanTweenType.easeInOutSine: return -(MathF.Cos(MathF.PI * t) - 1f) / 2f;

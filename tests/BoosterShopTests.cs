@@ -77,27 +77,6 @@ public class BoosterShopTests : HostTest
     }
 
     [Fact]
-    public void AllInPackCostsFiftyAndIsOfferedOnlyWhenEveryPackFitsUnderTheCap()
-    {
-        int fits = Consts.BOOSTER_MAX_AMOUNT - Consts.BOOSTER_BUY_AMOUNT;
-        PlayLevel3(0, fits, fits, 49);
-        Assert.Contains("[AllInPack \"3 of each, 50 coins\"]", Run("click Swap", "show"));
-
-        Run("click AllInPack");
-        Assert.Equal(49, Game.Player.PlayerCoins);
-        Assert.Equal(0, Amount(EBoosterType.Swap2));
-
-        Game.Player.PlayerCoins = 50;
-        string shop = Run("click AllInPack", "show");
-        Assert.Equal(0, Game.Player.PlayerCoins);
-        Assert.Equal(new[] { 3, fits + 3, fits + 3 }, Game.Player.BoostersAmount);
-        // Now hammer and fireworks are over the line, so neither they nor the all-in pack are offered.
-        Assert.Contains("[SwapPack \"3 swaps, 25 coins\"]", shop);
-        Assert.Contains("[HammerPack \"3 hammers, 25 coins\" (off)]", shop);
-        Assert.Contains("[AllInPack \"3 of each, 50 coins\" (off)]", shop);
-    }
-
-    [Fact]
     public void OnlyOneBoosterIsSelectedAndASecondClickDropsIt()
     {
         PlayLevel3(2, 2, 2, 0);

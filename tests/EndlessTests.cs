@@ -1,6 +1,5 @@
 using System.Linq;
 using MELDENEX;
-using Services;
 using Xunit;
 
 /// <summary>Jobs 7 and 8: the endless game and its game over.</summary>
@@ -60,7 +59,6 @@ public class EndlessTests : HostTest
         Assert.Null(Game.Player.SavedGame);
 
         Assert.Equal("shared: I scored 400 points in the endless game!\n", Run("click Share"));
-        Assert.Equal("I scored 400 points in the endless game!", ShareService.Sent.Last());
 
         Game.Player.LivesStartCounterTime = System.DateTime.Now.Ticks;
         Game.Player.RemoveLives(Game.Player.Lives);

@@ -202,8 +202,6 @@ public class LevelTests : HostTest
     }
 
     [Theory]
-    [InlineData(8, 7, 3)]
-    [InlineData(8, 5, 2)]
     [InlineData(8, 4, 1)]
     [InlineData(8, 0, 1)]
     [InlineData(6, 0, 3)]

@@ -82,5 +82,6 @@ public class MenuMapTests : HostTest
         Run("click Level13");
         Assert.Equal(UISetType.LeveledGame, Game.CurrentMenu);
         Assert.Equal(12, Game.Player.CurrentLevel);
+        Assert.Null(GameObject.Find("LevelList"));
     }
 }

@@ -117,6 +117,8 @@ namespace Play
                     button.LockedIcon = Ui.Image("Locked", go.transform).gameObject;
                     button.PassedIcon = Ui.Image("Passed", go.transform).gameObject;
                     go.GetComponent<Button>().onClick.AddListener(button.OnClick);
+                    // The level starts and the list closes.
+                    go.GetComponent<Button>().onClick.AddListener(() => panel.SetActive(false));
                     page.Buttons.Add(button);
                 }
                 int index = p;

@@ -8,7 +8,6 @@ namespace Services
     public static class AdNetwork
     {
         public static readonly List<string> Shown = new List<string>();
-        public static bool BannerVisible;
 
         public static bool IsRewardedVideoLoaded()
         {
@@ -29,7 +28,6 @@ namespace Services
 
         public static void SetBannerVisible(bool visible)
         {
-            BannerVisible = visible;
             Shown.Add(visible ? "banner_shown" : "banner_hidden");
         }
     }

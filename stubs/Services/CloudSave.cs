@@ -1,16 +1,13 @@
 // Stand-in for the cloud-save service (the player's progress kept online under a key). Each key's data
 // is a file in the folder named by GAME_CLOUD_DIR (else GAME_PREFS_DIR, else ./prefs), so a second start
-// finds it; Sent records what was sent. A test plays another device by calling Save before the start.
+// finds it. A test plays another device by calling Save before the start.
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace Services
 {
     public static class CloudSave
     {
-        public static readonly List<string> Sent = new List<string>();
-
         static string Folder
         {
             get
@@ -28,7 +25,6 @@ namespace Services
 
         public static void Save(string key, string data)
         {
-            Sent.Add(data);
             Directory.CreateDirectory(Folder);
             File.WriteAllText(FilePath(key), data);
         }

@@ -56,7 +56,6 @@ namespace UnityEngine
         {
             if (runtimeAnimatorController != null && runtimeAnimatorController._triggers.TryGetValue(name, out var s)) Play(s);
         }
-        public void ResetTrigger(string name) { }
 
         public void Play(string stateName)
         {

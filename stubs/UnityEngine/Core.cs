@@ -92,7 +92,7 @@ namespace UnityEngine
                 return _transform;
             }
             foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                foreach (var t in new[] { r.m_Type0, r.m_Type1 })
                     if (t != null && GetComponent(t) == null) AddComponent(t);
             var c = (Component)Activator.CreateInstance(componentType, true);
             c._gameObject = this;
@@ -237,7 +237,7 @@ namespace UnityEngine
         [NonSerialized] internal List<Transform> _children = new List<Transform>();
         internal Vector3 _localPosition, _localScale = Vector3.one, _localEuler;
 
-        public Transform parent { get => _parent; set => SetParent(value, true); }
+        public Transform parent => _parent;
         public Transform root => _parent == null ? this : _parent.root;
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
@@ -252,7 +252,6 @@ namespace UnityEngine
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
 
-        public void SetParent(Transform parent) => SetParent(parent, true);
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             Vector3 pos = position, scale = lossyScale, euler = eulerAngles;
@@ -326,10 +325,9 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0, m_Type1;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 
     // Writes to the console only when the environment variable GAME_LOG is 1.
@@ -371,7 +369,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);

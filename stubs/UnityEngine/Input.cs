@@ -31,7 +31,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => button == 0 && _up;
         public static float GetAxis(string axisName) => 0f;
         public static bool GetKeyDown(KeyCode key) => _keys.Contains(key);
-        public static bool GetKey(KeyCode key) => _keys.Contains(key);
 
         // Host side: each call is one mouse state, taken by the next frame that has none yet
         // (a press and a release given between two frames reach two frames).

@@ -7,7 +7,6 @@ namespace UnityEngine
     // Orthographic only; the view is centred on the camera's position.
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
 
         public static Camera main => EngineLoop.Components<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.gameObject.tag == "MainCamera");
@@ -114,7 +113,6 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public Vector2 offset;
         public virtual bool OverlapPoint(Vector2 point) => false;
     }
 
@@ -126,7 +124,7 @@ namespace UnityEngine
         {
             if (!isActiveAndEnabled) return false;
             Vector3 s = transform.lossyScale;
-            Vector2 c = transform.position + Vector3.Scale(offset, s);
+            Vector2 c = transform.position;
             return Mathf.Abs(point.x - c.x) <= Mathf.Abs(size.x * s.x) / 2 && Mathf.Abs(point.y - c.y) <= Mathf.Abs(size.y * s.y) / 2;
         }
     }
@@ -134,7 +132,6 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider;
-        public Vector2 point;
         public Transform transform => collider == null ? null : collider.transform;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
@@ -142,9 +139,8 @@ namespace UnityEngine
     // Raycasts are point queries at the origin over the active colliders.
     public static class Physics2D
     {
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => Raycast(origin, direction, float.PositiveInfinity);
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) =>
-            new RaycastHit2D { collider = OverlapPoint(origin), point = origin };
+            new RaycastHit2D { collider = OverlapPoint(origin) };
         public static Collider2D OverlapPoint(Vector2 point) =>
             EngineLoop.Components<Collider2D>().FirstOrDefault(c => c.OverlapPoint(point));
     }
@@ -152,7 +148,6 @@ namespace UnityEngine
     // Sounds are names only.
     public class AudioClip : Object
     {
-        public float length;
         internal AudioClip(string name) { this.name = name; }
     }
 
@@ -161,11 +156,8 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
-        [NonSerialized] bool _playing;
-        [NonSerialized] float _startTime;
 
-        public bool isPlaying => _playing && (loop || clip != null && Time.time - _startTime < clip.length);
-        public void Play() { _playing = true; _startTime = Time.time; }
+        public void Play() { }
         public void PlayOneShot(AudioClip clip) { }
     }
 }

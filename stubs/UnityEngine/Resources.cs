@@ -71,45 +71,32 @@ namespace UnityEngine
     // Kept in one JSON file in the folder named by GAME_PREFS_DIR (default ./prefs); written whenever a value changes.
     public static class PlayerPrefs
     {
-        static Dictionary<string, object> _values;
+        static Dictionary<string, string> _values;
 
         internal static string Folder => Environment.GetEnvironmentVariable("GAME_PREFS_DIR") is string d && d != "" ? d : Path.Combine(Directory.GetCurrentDirectory(), "prefs");
         static string FilePath => Path.Combine(Folder, "playerprefs.json");
 
-        static Dictionary<string, object> Values
+        static Dictionary<string, string> Values
         {
             get
             {
                 if (_values != null) return _values;
-                _values = new Dictionary<string, object>();
+                _values = new Dictionary<string, string>();
                 if (File.Exists(FilePath))
-                    foreach (var kv in JsonNode.Parse(File.ReadAllText(FilePath)).AsObject()) {
-                        var v = kv.Value.AsObject();
-                        string t = (string)v["t"];
-                        _values[kv.Key] = t == "i" ? (int)v["v"] : t == "f" ? (float)v["v"] : (object)(string)v["v"];
-                    }
+                    foreach (var kv in JsonNode.Parse(File.ReadAllText(FilePath)).AsObject())
+                        _values[kv.Key] = (string)kv.Value;
                 return _values;
             }
         }
 
-        public static int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static void SetInt(string key, int value) { Values[key] = value; Save(); }
-        public static void SetFloat(string key, float value) { Values[key] = value; Save(); }
+        public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) ? v : defaultValue;
         public static void SetString(string key, string value) { Values[key] = value; Save(); }
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
 
         public static void Save()
         {
             var o = new JsonObject();
             foreach (var kv in Values)
-                o[kv.Key] = new JsonObject {
-                    ["t"] = kv.Value is int ? "i" : kv.Value is float ? "f" : "s",
-                    ["v"] = kv.Value switch { int i => JsonValue.Create(i), float f => JsonValue.Create(f), _ => JsonValue.Create((string)kv.Value) }
-                };
+                o[kv.Key] = kv.Value;
             Directory.CreateDirectory(Folder);
             File.WriteAllText(FilePath, o.ToJsonString());
         }

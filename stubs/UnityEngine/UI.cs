@@ -14,7 +14,6 @@ namespace UnityEngine.Events
     {
         List<UnityAction> _calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => _calls.Add(call);
-        public void RemoveAllListeners() => _calls.Clear();
         public void Invoke() { foreach (var c in _calls.ToList()) c(); }
     }
 }
