@@ -77,8 +77,14 @@ namespace Play
         static bool Overlaps(Transform a, Transform b)
         {
             Vector2 sa = Size(a), sb = Size(b);
-            Vector3 d = a.position - b.position;
+            Vector3 d = Center(a, sa) - Center(b, sb);
             return Mathf.Abs(d.x) * 2f < sa.x + sb.x - 1f && Mathf.Abs(d.y) * 2f < sa.y + sb.y - 1f;
+        }
+
+        static Vector3 Center(Transform t, Vector2 size)
+        {
+            Vector2 pivot = t is RectTransform rt ? rt.pivot : new Vector2(0.5f, 0.5f);
+            return t.position + new Vector3((0.5f - pivot.x) * size.x, (0.5f - pivot.y) * size.y, 0f);
         }
 
         static Vector2 Size(Transform t)

@@ -176,9 +176,10 @@ public class LevelSelectionButtons : MonoBehaviour, IBeginDragHandler, IEndDragH
     private int FindNearestItem(float f) {
         float val = float.PositiveInfinity;
         int m = 0;
+        // Pages sit _border further in than the scroll offset that shows them.
         for (int i = 0; i < _items.Count; i++) {
-            if (Mathf.Abs(_items[i].GetComponent<RectTransform>().anchoredPosition.x - f) < val) {
-                val = Mathf.Abs(_items[i].GetComponent<RectTransform>().anchoredPosition.x - f);
+            if (Mathf.Abs(_items[i].GetComponent<RectTransform>().anchoredPosition.x - _border - f) < val) {
+                val = Mathf.Abs(_items[i].GetComponent<RectTransform>().anchoredPosition.x - _border - f);
                 m = i;
             }
         }

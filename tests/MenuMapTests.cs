@@ -1,6 +1,7 @@
 using System.Linq;
 using MELDENEX;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -59,6 +60,26 @@ public class MenuMapTests : HostTest
     }
 
     [Fact]
+    public void AMapButtonReleasedOverTheUiClicksNothingAndLeavesTheNextTapWorking()
+    {
+        Start();
+        OpenLevels(2);
+        Run("click Play", "click Levels");
+        Vector3 level1 = Camera.main.WorldToScreenPoint(GameObject.Find("MapLevel1").transform.position);
+        EventSystem.PointerOverUI = false;
+        Input.SetMouse(level1, true);
+        EngineLoop.Frame();
+        EventSystem.PointerOverUI = true;
+        Input.SetMouse(level1, false);
+        EngineLoop.Frame();
+        Assert.Equal(UISetType.NoUi, Game.CurrentMenu);
+
+        Run("click MapLevel2");
+        Assert.Equal(UISetType.LeveledGame, Game.CurrentMenu);
+        Assert.Equal(1, Game.Player.CurrentLevel);
+    }
+
+    [Fact]
     public void PagedListShowsTwelveLevelsAPageWithItsDotAndStartsTheLevel()
     {
         Start();
@@ -72,6 +93,13 @@ public class MenuMapTests : HostTest
         Image[] dots = GameObject.Find("PageDots").GetComponentsInChildren<Image>();
         Assert.Equal((Consts.LEVELS_COUNT + 11) / 12, dots.Length);
         Assert.Equal(new[] { "page_dot_off", "page_dot_on", "page_dot_off" }, dots.Take(3).Select(d => d.sprite.name));
+
+        // A slow coast resting on the page snaps back to it, as the scroll's value-changed call does.
+        var pages = GameObject.Find("LevelList").GetComponent<LevelSelectionButtons>();
+        pages.GetComponent<ScrollRect>().velocity = new Vector2(-20f, 0f);
+        pages.ScrollViewOnValueChanged(Vector2.zero);
+        Assert.Contains("[Level13 ", Run("wait 1", "show"));
+        Assert.Equal("page_dot_on", dots[1].sprite.name);
 
         string first = Run("click ShowPage1", "wait 1", "show");
         Assert.Contains("[Level1 \"1\"]", first);

@@ -95,13 +95,15 @@ namespace Play
         /// </summary>
         static void LevelList(Transform window)
         {
-            GameObject panel = Ui.Rect("LevelList", window, 0f, 0f, 1000f, 1400f);
-            // The pages' strip starts at the view's top left corner.
-            GameObject content = panel.RectChild("Pages", -500f, 600f, 1000f, 1200f);
+            // The view's origin is its left edge, where Unity anchors the pages' strip; the strip
+            // starts at the view's top left corner.
+            GameObject panel = Ui.Rect("LevelList", window, -500f, 0f, 1000f, 1400f);
+            panel.GetComponent<RectTransform>().pivot = new Vector2(0f, 0.5f);
+            GameObject content = panel.RectChild("Pages", 0f, 600f, 1000f, 1200f);
             content.GetComponent<RectTransform>().pivot = new Vector2(0f, 1f);
             panel.Add<ScrollRect>().content = content.GetComponent<RectTransform>();
             var list = panel.Add<LevelSelectionButtons>();
-            list.PagesProgressContainer = panel.RectChild("PageDots", 0f, -650f, 400f, 40f).GetComponent<RectTransform>();
+            list.PagesProgressContainer = panel.RectChild("PageDots", 500f, -650f, 400f, 40f).GetComponent<RectTransform>();
             list.PagesProgressOn = Ui.Sprite("page_dot_on");
             list.PagesProgressOff = Ui.Sprite("page_dot_off");
             int pages = (Consts.LEVELS_COUNT + LevelPage.BUTTONS_COUNT - 1) / LevelPage.BUTTONS_COUNT;
@@ -122,9 +124,9 @@ namespace Play
                     page.Buttons.Add(button);
                 }
                 int index = p;
-                B("ShowPage" + (p + 1), panel.transform, () => list.SelectItem(index), (p + 1).ToString(), -450f + p * 110f, -600f).GetComponent<RectTransform>().sizeDelta = new Vector2(100f, 80f);
+                B("ShowPage" + (p + 1), panel.transform, () => list.SelectItem(index), (p + 1).ToString(), 50f + p * 110f, -600f).GetComponent<RectTransform>().sizeDelta = new Vector2(100f, 80f);
             }
-            B("CloseList", panel.transform, () => panel.SetActive(false), "X", 450f, 650f);
+            B("CloseList", panel.transform, () => panel.SetActive(false), "X", 950f, 650f);
             panel.SetActive(false);
             B("List", window, () => { panel.SetActive(true); list.ShowCurrentPage(); }, "Level list", -400f, -860f);
         }
