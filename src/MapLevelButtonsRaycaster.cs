@@ -11,6 +11,7 @@ public class MapLevelButtonsRaycaster : MonoBehaviour
     private MapLevelButton _pressedButton;
 
     private bool _pressedBefore;
+    private bool _touchOverUI;
 
     private void Awake()
     {
@@ -54,8 +55,8 @@ public class MapLevelButtonsRaycaster : MonoBehaviour
     {
         bool pointerOverGameObject = false;
 
-        // On touch devices the UI check only runs on the frame a touch begins, so on later frames
-        // input over the UI is not filtered.
+        // On touch devices the UI check runs on the frame a touch begins and holds for the whole
+        // touch.
         if (!Input.touchSupported)
         {
             pointerOverGameObject = EventSystem.current.IsPointerOverGameObject();
@@ -64,8 +65,9 @@ public class MapLevelButtonsRaycaster : MonoBehaviour
         {
             if (Input.GetTouch(0).phase == TouchPhase.Began)
             {
-                pointerOverGameObject = EventSystem.current.IsPointerOverGameObject(Input.touches[0].fingerId);
+                _touchOverUI = EventSystem.current.IsPointerOverGameObject(Input.touches[0].fingerId);
             }
+            pointerOverGameObject = _touchOverUI;
         }
 
         if (!pointerOverGameObject)
@@ -78,25 +80,25 @@ public class MapLevelButtonsRaycaster : MonoBehaviour
 
                 _pressedBefore = true;
             }
+        }
 
-            if (Input.GetMouseButtonUp(0))
+        if (Input.GetMouseButtonUp(0))
+        {
+            if (_pressedBefore && _pressedButton != null)
             {
-                if (_pressedBefore && _pressedButton != null)
+                MapLevelButton button = GetButtonOnMouse();
+                if (!pointerOverGameObject && button == _pressedButton)
                 {
-                    MapLevelButton button = GetButtonOnMouse();
-                    if (button == _pressedButton)
-                    {
-                        _pressedButton.OnClick();
-                    }
-
-                    // Always releases the pressed button, even when the release lands elsewhere
-                    // and no click happens.
-                    _pressedButton.SetReleased();
-                    _pressedButton = null;
+                    _pressedButton.OnClick();
                 }
-            
-                _pressedBefore = false;
+
+                // Always releases the pressed button, even when the release lands elsewhere
+                // and no click happens.
+                _pressedButton.SetReleased();
+                _pressedButton = null;
             }
+        
+            _pressedBefore = false;
         }
     }
 
