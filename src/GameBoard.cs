@@ -1902,7 +1902,8 @@ public class GameBoard : MonoBehaviour
 
                         SSlot tempSlotAbove = null;
 
-                        for (int xAbove = 1; xAbove < WIDTH; xAbove++) {
+                        // The bottom row has no row under it to clear.
+                        for (int xAbove = 1; xAbove < WIDTH && y > 0; xAbove++) {
                             tempSlotAbove = GetSlot(xAbove, y - 1);
 
                             if (tempSlotAbove.Pipe && tempSlotAbove.Pipe.PipeType == EPipeType.Colored) {

@@ -169,6 +169,23 @@ public class LevelTests : HostTest
     }
 
     [Fact]
+    public void AStoneBesideTheLastCarrotInTheBottomRowLeavesTheTurnsGoing()
+    {
+        Play(7);
+        Run(BoardSetup.LeaveOnlyPairInRow(3), "wait 6");
+        Assert.Null(Board.Slots[0, 3].Pipe);
+        // As a level's data may place it: a stone that falls into holes, in the carrot's row.
+        SSlot stoneSlot = Board.Slots.Cast<SSlot>().First(s => s.Pipe != null && s.Pipe.IsFallToHole());
+        SPipe stone = stoneSlot.TakePipe(), chip = Board.Slots[3, 0].TakePipe();
+        Board.Slots[3, 0].SetPipe(stone, true);
+        stoneSlot.SetPipe(chip, true);
+
+        Run(BoardSetup.QueuePairDrag(), "wait 4");
+        Assert.True(Board.IsPlay());
+        Assert.Equal(30, Board.MovesLeft);
+    }
+
+    [Fact]
     public void ATapDuringARabbitRunEndsItAtOnceAndHidesEveryStepOfItsWay()
     {
         Play(5);
