@@ -14,6 +14,7 @@ public class Pipe_ColoredWithCounter : Pipe_Colored
   /// 0.2 s apart.
   /// </summary>
   private static int _effectsCounter = 0;
+  private int _waitingCountdowns;
 
   public int Counter;
   public MapLevelNumber VisualCounter;
@@ -62,10 +63,12 @@ public class Pipe_ColoredWithCounter : Pipe_Colored
   private IEnumerator DecreaseCounterCo ()
   {
     _effectsCounter++;
+    _waitingCountdowns++;
     float speed = 0.2f;
     // Example: the third chip to start in a turn waits 0.6 s.
     float delay = _effectsCounter * 0.2f;
     yield return new WaitForSeconds (delay);
+    _waitingCountdowns--;
     GameObject counterObj = VisualCounter.transform.parent.gameObject;
     if (_counterStartScale == Vector3.zero) {
       _counterStartScale = counterObj.transform.localScale;
@@ -80,6 +83,13 @@ public class Pipe_ColoredWithCounter : Pipe_Colored
     // Runs right after the wait, before the tweens end, so the stagger only covers chips that
     // start while others are still waiting.
     _effectsCounter--;
+  }
+
+  private void OnDisable ()
+  {
+    // Countdowns stopped while waiting leave the shared stagger too.
+    _effectsCounter -= _waitingCountdowns;
+    _waitingCountdowns = 0;
   }
 
   private void CheckBomb()

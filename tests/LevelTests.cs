@@ -186,6 +186,23 @@ public class LevelTests : HostTest
     }
 
     [Fact]
+    public void ABombChipClearedWhileItsCountdownWaitsLeavesTheNextCountdownOnTime()
+    {
+        Play(38);
+        var turn = new EventData(EventNames.OnTurnWasMadeEvent);
+        turn.Data["turnsmade"] = 1;
+        Game.EventManager.CallOnTurnWasMadeEvent(turn);
+        Board.ClearBoardForce();
+        Board.RestartGame();
+        Run("wait 4");
+
+        var bomb = Board.Slots.Cast<SSlot>().Select(s => s.Pipe).OfType<Pipe_ColoredWithCounter>().Single();
+        Game.EventManager.CallOnTurnWasMadeEvent(turn);
+        Run("wait 0.3");
+        Assert.Equal(4, bomb.Counter);
+    }
+
+    [Fact]
     public void ATapDuringARabbitRunEndsItAtOnceAndHidesEveryStepOfItsWay()
     {
         Play(5);
