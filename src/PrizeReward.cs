@@ -16,6 +16,10 @@ public class PrizeReward : MonoBehaviour {
     public EBoosterType Booster;
     // Use this for initialization
     void Start() {
+        // RemoveRaysEffects may have destroyed the effects before this first frame.
+        if (this.Rays == null) {
+            return;
+        }
         // Effects start at zero scale and grow in over 1 s. The endless rotations use different
         // periods, so the layers drift against each other.
         this.Rays.transform.localScale = Vector3.zero;
