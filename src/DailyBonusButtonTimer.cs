@@ -21,6 +21,6 @@ public class DailyBonusButtonTimer : MonoBehaviour
         todayTomorrow = todayTomorrow.Date + setTime;
         long diff = todayTomorrow.Ticks - System.DateTime.Now.Ticks;
         System.TimeSpan daysUntilBonusTimespan = new System.TimeSpan(diff);
-        _text.text = string.Format(Localer.GetText("WEEKLY_REWARD_TIMER"), daysUntilBonusTimespan.Hours, daysUntilBonusTimespan.Minutes);
+        _text.text = string.Format(Localer.GetText("WEEKLY_REWARD_TIMER"), (int)daysUntilBonusTimespan.TotalHours, daysUntilBonusTimespan.Minutes);
     }
 }
