@@ -133,12 +133,12 @@ public class MainMenuClouds : MonoBehaviour
 		Transform component = obj.GetComponent<Transform>();
 		component.SetParent(base.transform, worldPositionStays: false);
 		int num2 = 0;
-		// A new cloud never lands in the same row as the previous one.
+		// A new cloud never lands in the same row as the previous one, unless there is one row.
 		do
 		{
 			num2 = Random.Range(0, YPositions.Count);
 		}
-		while (num2 == _lastYplace);
+		while (num2 == _lastYplace && YPositions.Count > 1);
 		_lastYplace = num2;
 		float num3 = YPositions[num2];
 		num3 += Random.Range(0f, MaxYDisplace);
