@@ -19,7 +19,7 @@ public class fps : MonoBehaviour
         timeleft -= Time.deltaTime;
         // Averages the per-frame rate over 0.5 s, scaled by timeScale, so a paused game reads 0.
         // For example, 30 frames of 1/60 s show 60.
-        accum += Time.timeScale / Time.deltaTime;
+        accum += Time.deltaTime > 0 ? Time.timeScale / Time.deltaTime : 0;
         ++frames;
 
         if (timeleft <= 0.0)
