@@ -95,6 +95,8 @@ public class LevelSelectionWindowNewUIController : BaseUIController
 
 	public override void Show()
 	{
+		// A fade-out still running would hide the window again when it completes.
+		LeanTween.cancel(gameObject);
         myRect.anchoredPosition3D = UIConsts.STOP_POSITION;
         _canvasGroup.interactable = false;
 		// _isHiding stays true for the whole fade-in, so Escape is ignored until the window
