@@ -165,12 +165,11 @@ public class Pipe_Balloon : SPipe
     }
 
     /// <summary>
-    /// The alpha argument is ignored: this always shows the light layer fully and hides the dark
-    /// and lightning layers.
+    /// Shows the light layer at the given alpha and hides the dark and lightning layers.
     /// </summary>
     protected override void ChangeAlphaForce(float alpha)
     {
-        CloudLight.color = _alpha1;
+        CloudLight.color = new Color(1f, 1f, 1f, alpha);
         CloudDark.color = _alpha0;
         CloudLightning.color = _alpha0;
     }
@@ -450,7 +449,8 @@ public class Pipe_ChangeColor : Pipe_Colored
             Destroy(eff, 3.0f);
         }
         yield return new WaitForSeconds(0.3f);
-        SetRandomColor();
+        if (!_destroying)
+            SetRandomColor();
     }
 
     private void SetRandomColor()
