@@ -84,7 +84,7 @@ public class QueuePanel : MonoBehaviour
             QueueHighlighted = true;
             _canvas.sortingOrder = 1;
             Vector2 oldPos = ATransform.anchoredPosition;
-            Vector2 newPos = ATransform.InverseTransformPoint(new Vector3(0, 9.5f, 0));
+            Vector2 newPos = ATransform.parent.InverseTransformPoint(new Vector3(0, 9.5f, 0));
             LeanTween.value(this.gameObject, oldPos, newPos, 0.5f).setEase(LeanTweenType.easeInOutBack)
                     .setOnUpdate(delegate (Vector3 val) {
                         ATransform.anchoredPosition = val;
