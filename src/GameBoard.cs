@@ -212,6 +212,7 @@ public class GameBoard : MonoBehaviour
 
     void OnDestroy()
     {
+        RemoteSettings.Updated -= HandleRemoteUpdate;
     }
 
     private void Start() {
@@ -931,7 +932,7 @@ public class GameBoard : MonoBehaviour
             return false;
         }
 
-        EPipeType tempType = EPipeType.Colored;
+        EPipeType tempType = newPipeType;
         int tempColor = GetRandomColor();
         SSlot tempSlot = _forFreeSlots[UnityEngine.Random.Range(0, _forFreeSlots.Count)];
         SPipe tempPipe = GetPipeFromPool(tempType, tempColor).GetComponent<SPipe>();
@@ -948,7 +949,7 @@ public class GameBoard : MonoBehaviour
     public void GetEmptySSlots()
     {
         _forFreeSlots.Clear();
-        for (int i = 0; i < WIDTH; i++) {
+        for (int i = 1; i < WIDTH - 1; i++) {
             for (int j = 0; j < HEIGHT; j++) {
                 if (Slots[i, j].IsEmpty()) {
                     _forFreeSlots.Add(Slots[i, j]);
@@ -1815,8 +1816,8 @@ public class GameBoard : MonoBehaviour
 
                 Vector2 adelay2vector = TryFallPipesToHoles();
                 float adelay2 = Mathf.Max(Mathf.Abs(adelay2vector.x), Mathf.Abs(adelay2vector.y));
-                needFallSound = needFallSound || adelay2vector.x > 0;
-                bool needFallSoundUp = adelay2vector.y > 0;
+                needFallSound = needFallSound || Mathf.Abs(adelay2vector.x) > 0;
+                bool needFallSoundUp = Mathf.Abs(adelay2vector.y) > 0;
 
                 adelay = Mathf.Max(adelay, adelay2);
 
